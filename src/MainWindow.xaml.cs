@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Net.Http;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using MessageBox = System.Windows.MessageBox;
 
 namespace g2sSysTrayApp
@@ -437,8 +437,8 @@ namespace g2sSysTrayApp
                 {
                     alreadyInvoked = true;
                     // The error log name uses the same folder-name mangling as the token file,
-                    // plus the "_gberror_history.txt" suffix, under lanremexPath.
-                    String gberrorFile = g2sGlobals.lanremexPath + g2sCVM.CNWFolder.Replace(":\\", "_").Replace("\\\\", string.Empty).Replace("\\", "_").Replace(" ", "_").Replace(":", "_") + "_gberror_history.txt";
+                    // plus the "_gberror_history.txt" suffix, under gabattoPath.
+                    String gberrorFile = g2sGlobals.gabattoPath + g2sCVM.CNWFolder.Replace(":\\", "_").Replace("\\\\", string.Empty).Replace("\\", "_").Replace(" ", "_").Replace(":", "_") + "_gberror_history.txt";
                     if (File.Exists(gberrorFile))
                     {
                         procOpenProcess.StartInfo.FileName = "NOTEPAD.EXE";

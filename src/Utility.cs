@@ -550,7 +550,7 @@ namespace g2sSysTrayApp
         public static string getFilePath(string CNWFolder, string whichFile)
         {
             try {
-                string path = g2sGlobals.lanremexPath + CNWFolder.Replace(@"\\", string.Empty).Replace(@":\", "_").Replace(@":", "_").Replace(@"\", "_").Replace(" ", "_");
+                string path = g2sGlobals.gabattoPath + CNWFolder.Replace(@"\\", string.Empty).Replace(@":\", "_").Replace(@":", "_").Replace(@"\", "_").Replace(" ", "_");
 
                 if (whichFile.Equals("get")){path += "_get.config";}
                 else if (whichFile.Equals("put")) { path += "_put.config"; }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using Gabatto2Share;
 using System.IO.Pipes;
 using System.IO;
 using System.IO.MemoryMappedFiles;
