@@ -242,9 +242,7 @@ namespace g2sSysTrayApp
                         }
                         else if (paramName.Equals("relayDload"))
                         {
-                            // The key read here is relayDload, while CreateConfig writes
-                            // relaydload, so a file made by CreateConfig leaves this property
-                            // unset when read back.
+                            // CreateConfig and SaveConfig write the same relayDload key.
                             appconfig.Relaydload = paramValue;
                         }
                         else if (paramName.Equals("envfile"))
@@ -755,7 +753,7 @@ namespace g2sSysTrayApp
                                 "timeout=" + configData[CNWFolderIndex].Timeout, "threshold=" + configData[CNWFolderIndex].Threshold,
                                 "preevent=" + configData[CNWFolderIndex].Preevent, "postevent=" + configData[CNWFolderIndex].Postevent,
                                 "encoding=" + configData[CNWFolderIndex].FileEncoding, "relay=" + configData[CNWFolderIndex].Relay,
-                                "relaydload=" + configData[CNWFolderIndex].Relaydload, "envfile=" + configData[CNWFolderIndex].Envfile,
+                                "relayDload=" + configData[CNWFolderIndex].Relaydload, "envfile=" + configData[CNWFolderIndex].Envfile,
                                 "verbose=" + configData[CNWFolderIndex].Verbose, "sync_threshold=" + configData[CNWFolderIndex].Sync_threshold,
                                 "sync_timestamp=" + configData[CNWFolderIndex].Sync_timestamp,
                                 //ADD BEGIN 20191002 FilteringSupport

@@ -1,6 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// The program keeps its state in static fields and shared files, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace System.Runtime.CompilerServices
 {
@@ -13,8 +18,8 @@ namespace System.Runtime.CompilerServices
 namespace g2sSysTrayApp.Tests
 {
     /// <summary>
-    /// Points AppData, APPDATA and GBDIR at a new temporary folder before any test touches
-    /// g2sGlobals, whose static fields read them once.
+    /// Points AppData, APPDATA, GBDIR and SYSTEMROOT at a new temporary folder before any test
+    /// touches g2sGlobals, whose static fields read them once.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -35,6 +40,10 @@ namespace g2sSysTrayApp.Tests
             Environment.SetEnvironmentVariable("AppData", Root);
             Environment.SetEnvironmentVariable("APPDATA", Root);
             Environment.SetEnvironmentVariable("GBDIR", Path.Combine(Root, "gb") + "/");
+            Environment.SetEnvironmentVariable("SYSTEMROOT", Root);
+            // schtasks starts in SYSTEMROOT + "\\system32\\", a working folder that MONO_IOMAP does
+            // not map, so a folder of that very name must exist; mkdir makes it unmapped.
+            Process.Start(new ProcessStartInfo("mkdir", "'" + Root + "/system32\\'") { UseShellExecute = false }).WaitForExit();
         }
 
         /// <summary>
