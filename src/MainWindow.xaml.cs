@@ -185,6 +185,9 @@ namespace g2sSysTrayApp
                 CommandBindings.Add(new System.Windows.Input.CommandBinding(g2sCommands.LeftClickTaskBarIconCmd,
                         this.LeftClickTaskBarIconCmd));
 
+                CommandBindings.Add(new System.Windows.Input.CommandBinding(g2sCommands.ExitApplication,
+                        this.ExitApplication));
+
                 CommandBindings.Add(new System.Windows.Input.CommandBinding(g2sCommands.ShowChPwdPopUp,
                         g2sCVM.ShowChLDAPPwdPopup));
 

@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Input;
+
 namespace g2sSysTrayApp
 {
     /// <summary>
@@ -12,6 +15,26 @@ namespace g2sSysTrayApp
             InitializeComponent();
             this.g2sSVM = g2sSVM;
             DataContext = g2sSVM;
+
+            CommandBindings.Add(new CommandBinding(g2sCommands.ScheduleNewEvent, ScheduleNewEvent));
+            CommandBindings.Add(new CommandBinding(g2sCommands.ExitScheduleEvent, ExitScheduleEvent));
+        }
+
+        private void ScheduleNewEvent(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (g2sSVM.ScheduleNewEvent(XP.Password))
+            {
+                Close();
+            }
+            else
+            {
+                MessageBox.Show(Properties.Resources.ErrorMsg, Title);
+            }
+        }
+
+        private void ExitScheduleEvent(object sender, ExecutedRoutedEventArgs e)
+        {
+            Close();
         }
     }
 }
