@@ -4,9 +4,21 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
+using Google.Apis.Auth.OAuth2;
+using Google.Apis.Drive.v2;
+using Google.Apis.Drive.v2.Data;
+using Google.Apis.Services;
+using Google.Apis.Upload;
+using Google.Apis.Util.Store;
 using g2sSysTrayApp.Properties;
+using DriveFile = Google.Apis.Drive.v2.Data.File;
+using File = System.IO.File;
 
 namespace g2sSysTrayApp
 {
@@ -417,39 +429,493 @@ namespace g2sSysTrayApp
 
         #region Transfers, watcher and Google Drive
 
+        private const string googleFolderMIMEType = "application/vnd.google-apps.folder";
+
+        /// <summary>
+        /// Starts a manual transfer of the selected folder: in this process for a Drive folder,
+        /// else through gbftp.exe, which registers itself with the pipe server.
+        /// </summary>
         public void DataTransfer(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            string transfer = e.Parameter.ToString();
+            int index = CurrentCNWFolder;
+            g2sConfig config = g2sConfigData[index];
+            if (!config.Watcherpid.Equals("0") || config.Operation != OperationStatus.READY)
+            {
+                MessageBox.Show(Resources.CannotProcessManualDataTransferMsg, Resources.InfoMsg);
+                return;
+            }
+
+            bool upload = transfer.Equals("SyncUpload") || transfer.Equals("MirrorUpload");
+            bool mirror = transfer.Equals("MirrorUpload") || transfer.Equals("MirrorDownload");
+            if (config.Protocol.Equals(g2sCM.ProtocolStringValue[(int)g2sServerProtocolTypes.AsEnum.GOOGLE]))
+            {
+                string action = upload ? (mirror ? Resources.LocalRemoteMirror : Resources.LocalRemoteSync)
+                                       : (mirror ? Resources.RemoteLocalMirror : Resources.RemoteLocalSync);
+                new Thread(() =>
+                {
+                    // After a restart the account is authorised again from its stored token.
+                    bool done = (gdM.gDriveObject.ContainsKey(config.Ldir) || register(config.Username, config.Password, config.Ldir))
+                                && GoogleDriveTransfer(config.Ldir, action, index);
+                    MainWindow.main.createCustomBalloon(config.Ldir, done ? Resources.CompletedMsg : Resources.ErrorMsg);
+                }).Start();
+            }
+            else
+            {
+                Utility.kickProcess(g2sGlobals.executablePath + "gbftp.exe",
+                    " -f \"" + Utility.getFilePath(config.Ldir, upload ? "put" : "get") + "\"" + (mirror ? " -mir" : "") + " -path \"" + config.Ldir + "\"");
+            }
         }
 
+        /// <summary>
+        /// Starts the folder watcher. A watcher already recorded is ended first when restart is
+        /// true, and left running, with nothing started, when it is false.
+        /// </summary>
         public void startWatch(int cnwIndex, bool restart, bool notify)
         {
-            throw new NotImplementedException();
+            g2sConfig config = g2sConfigData[cnwIndex];
+            if (!config.Watcherpid.Equals("0") && !config.Watcherpid.Equals("-1"))
+            {
+                if (!restart)
+                {
+                    return;
+                }
+                Utility.kickProcess("TASKKILL.EXE", "/F /PID " + config.Watcherpid + " /T");
+            }
+
+            int pid = Utility.kickProcess(g2sGlobals.executablePath + "LanremexCNW.exe", "\"" + config.Ldir + "\"");
+            config.Watcherpid = pid.ToString();
+            if (CurrentCNWFolder == cnwIndex)
+            {
+                WatcherPID = pid;
+            }
+            g2sCM.SaveCNWFolderFile();
+
+            if (notify)
+            {
+                MainWindow.main.createCustomBalloon(config.Ldir, Resources.InitializeCNWDataMsg);
+            }
         }
 
         public void StartCNW(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            startWatch(CurrentCNWFolder, false, true);
         }
 
         public void StopCNW(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            g2sConfig config = g2sConfigData[CurrentCNWFolder];
+            int watcherPid;
+            if (int.TryParse(config.Watcherpid, out watcherPid) && watcherPid > 0)
+            {
+                Utility.kickProcess("TASKKILL.EXE", "/F /PID " + watcherPid + " /T");
+            }
+            config.Watcherpid = "0";
+            WatcherPID = 0;
+            g2sCM.SaveCNWFolderFile();
         }
 
+        /// <summary>
+        /// The token file's key: the folder with ":\", "\\", "\", " " and ":" mangled as MainWindow
+        /// and the pipe server look the file up.
+        /// </summary>
+        private static string tokenKey(string cnwFolder)
+        {
+            return cnwFolder.Replace(":\\", "_").Replace("\\\\", string.Empty).Replace("\\", "_").Replace(" ", "_").Replace(":", "_");
+        }
+
+        /// <summary>
+        /// Authorises the folder's Google account and keeps its Drive service in gdM; false on any
+        /// failure.
+        /// </summary>
         public bool register(string clientId, string clientSecret, string cnwFolder)
         {
-            throw new NotImplementedException();
+            try
+            {
+                if (!Utility.isAlive(g2sGlobals.gbDriveURI))
+                {
+                    return false;
+                }
+
+                GDrive gDrive = new GDrive();
+                gDrive.credential = GoogleWebAuthorizationBroker.AuthorizeAsync(
+                    new ClientSecrets { ClientId = clientId, ClientSecret = clientSecret },
+                    new[] { DriveService.Scope.Drive },
+                    tokenKey(cnwFolder),
+                    CancellationToken.None,
+                    new FileDataStore(Environment.GetEnvironmentVariable("APPDATA") + "\\Google.Apis.Auth", true)).Result;
+                gDrive.service = new DriveService(new BaseClientService.Initializer
+                {
+                    HttpClientInitializer = gDrive.credential,
+                    ApplicationName = "g2sSysTrayApp"
+                });
+                gDrive.userDetails = gDrive.service.About.Get().Execute();
+                gdM.gDriveObject[cnwFolder] = gDrive;
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
+        /// <summary>
+        /// Shows the account's Drive folders to choose the remote folder from.
+        /// </summary>
         public bool buildGDTD(string clientId, string clientSecret, string cnwFolder)
         {
-            throw new NotImplementedException();
+            if (!gdM.gDriveObject.ContainsKey(cnwFolder) || gdM.gDriveObject[cnwFolder].service == null)
+            {
+                if (!register(clientId, clientSecret, cnwFolder))
+                {
+                    return false;
+                }
+            }
+            DriveService service = gdM.gDriveObject[cnwFolder].service;
+
+            TreeView tv = new TreeView();
+            tv.Items.Add(driveFolderNode(service, "My Drive", "root", cnwFolder));
+            tv.Items.Add(driveFolderNode(service, Resources.SharedWithMeLbl, "sharedWithMe", cnwFolder));
+            new GDriveFolderBrowser(this, gdM, tv).ShowDialog();
+            return true;
         }
 
+        /// <summary>
+        /// A tree node for a Drive folder (Tag = its id) whose subfolders are listed when it is
+        /// first expanded; the "sharedWithMe" node lists the folders shared with the user.
+        /// </summary>
+        private TreeViewItem driveFolderNode(DriveService service, string title, string id, string cnwFolder)
+        {
+            TreeViewItem node = new TreeViewItem { Header = title, Tag = id };
+            bool listed = false;
+            node.Items.Add("...");
+            node.Expanded += (sender, e) =>
+            {
+                if (listed)
+                {
+                    return;
+                }
+                listed = true;
+                node.Items.Clear();
+                try
+                {
+                    FilesResource.ListRequest request = service.Files.List();
+                    request.Q = (id.Equals("sharedWithMe") ? "sharedWithMe" : "'" + id + "' in parents")
+                                + " and trashed = false and mimeType = '" + googleFolderMIMEType + "'";
+                    foreach (DriveFile folder in request.Execute().Items)
+                    {
+                        node.Items.Add(driveFolderNode(service, folder.Title, folder.Id, cnwFolder));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Utility.TraceMessage(ex.Message, cnwFolder);
+                }
+            };
+            return node;
+        }
+
+        /// <summary>
+        /// A folder's filters: file name and folder name patterns as regexes.
+        /// </summary>
+        private class TransferFilters
+        {
+            public string[] files;
+            public string[] folders;
+
+            public bool ignores(string name, bool isFolder)
+            {
+                return (isFolder ? folders : files).Any(pattern => Regex.IsMatch(name, pattern));
+            }
+        }
+
+        /// <summary>
+        /// Transfers the folder, or an item below it, between its Ldir and its Drive folder (Dir);
+        /// action is one of the four transfer resources or "EventFileList". False on failure.
+        /// </summary>
         public bool GoogleDriveTransfer(string path, string action, int cnwIndex)
         {
-            throw new NotImplementedException();
+            g2sConfig config = g2sConfigData[cnwIndex];
+            try
+            {
+                if (!Utility.isAlive(g2sGlobals.gbDriveURI))
+                {
+                    return false;
+                }
+                DriveService service = gdM.gDriveObject[config.Ldir].service;
+                TransferFilters filters = new TransferFilters
+                {
+                    files = Utility.tokenizeIgnoreList((config.Ignore ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries)),
+                    folders = Utility.tokenizeIgnoreList((config.Ignore_dir ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+                };
+                string history = Utility.getFilePath(config.Ldir, "history");
+
+                if (action.Equals("EventFileList"))
+                {
+                    config.Operation = 5;
+                    string eFileList = Utility.getFilePath(config.Ldir, "eFileList");
+                    if (File.Exists(eFileList))
+                    {
+                        foreach (string item in File.ReadAllLines(eFileList, Encoding.Default).Where(l => !l.Equals("")))
+                        {
+                            transferItem(service, config, item, true, false, filters, history);
+                        }
+                        File.WriteAllText(eFileList, "", Encoding.Default);
+                    }
+                }
+                else
+                {
+                    bool upload = action.Equals(Resources.LocalRemoteSync) || action.Equals(Resources.LocalRemoteMirror);
+                    bool mirror = action.Equals(Resources.LocalRemoteMirror) || action.Equals(Resources.RemoteLocalMirror);
+                    config.Operation = upload ? (mirror ? 3 : 1) : (mirror ? 4 : 2);
+                    transferItem(service, config, path, upload, mirror, filters, history);
+                }
+
+                string cFileList = Utility.getFilePath(config.Ldir, "cFileList");
+                if (!File.Exists(cFileList))
+                {
+                    File.Create(cFileList).Close();
+                }
+                File.SetLastWriteTime(cFileList, DateTime.Now);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Utility.TraceMessage(ex.Message, config.Ldir);
+                return false;
+            }
+            finally
+            {
+                config.Operation = OperationStatus.READY;
+                config.LastSyncTime = File.Exists(Utility.getFilePath(config.Ldir, "cFileList")) ? Resources.LastSyncedMsg + File.GetLastWriteTime(Utility.getFilePath(config.Ldir, "cFileList")).ToString() : "Not Synched";
+                if (CurrentCNWFolder == cnwIndex)
+                {
+                    LastSyncTime = config.LastSyncTime;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Transfers one local path (the folder itself, a folder or a file below it) with its
+        /// counterpart on Drive; an item gone on the source side is deleted on the other.
+        /// </summary>
+        private void transferItem(DriveService service, g2sConfig config, string localPath, bool upload, bool mirror, TransferFilters filters, string history)
+        {
+            string localFolder = localPath.TrimEnd(Path.DirectorySeparatorChar);
+            if (localFolder.Equals(config.Ldir.TrimEnd(Path.DirectorySeparatorChar)))
+            {
+                syncFolder(service, localFolder, remoteFolderId(service, config, localFolder, upload), upload, mirror, filters, history);
+                return;
+            }
+
+            string parentId = remoteFolderId(service, config, Path.GetDirectoryName(localFolder), upload);
+            string name = Path.GetFileName(localFolder);
+            DriveFile remote = parentId == null ? null : remoteItems(service, parentId).FirstOrDefault(f => f.Title.Equals(name));
+            bool isFolder = Directory.Exists(localFolder) || (remote != null && remote.MimeType.Equals(googleFolderMIMEType));
+            if (filters.ignores(name, isFolder))
+            {
+                return;
+            }
+
+            if (isFolder)
+            {
+                if (upload && !Directory.Exists(localFolder))
+                {
+                    deleteRemote(service, remote, localFolder, history);
+                }
+                else if (upload || remote != null)
+                {
+                    syncFolder(service, localFolder, remote != null ? remote.Id : createRemoteFolder(service, parentId, name).Id, upload, mirror, filters, history);
+                }
+            }
+            else if (upload)
+            {
+                if (File.Exists(localFolder))
+                    uploadFile(service, localFolder, parentId, remote, history);
+                else if (remote != null)
+                    deleteRemote(service, remote, localFolder, history);
+            }
+            else if (remote != null)
+            {
+                downloadFile(service, remote, localFolder, history);
+            }
+        }
+
+        /// <summary>
+        /// Syncs a local folder with a Drive folder in the given direction, its subfolders too;
+        /// a mirror then deletes on the target side what the source side lacks.
+        /// </summary>
+        private void syncFolder(DriveService service, string localFolder, string remoteId, bool upload, bool mirror, TransferFilters filters, string history)
+        {
+            List<DriveFile> remote = remoteItems(service, remoteId);
+            if (upload)
+            {
+                foreach (string file in Directory.GetFiles(localFolder).Where(f => !filters.ignores(Path.GetFileName(f), false)))
+                {
+                    uploadFile(service, file, remoteId, remote.FirstOrDefault(r => r.Title.Equals(Path.GetFileName(file)) && !r.MimeType.Equals(googleFolderMIMEType)), history);
+                }
+                foreach (string folder in Directory.GetDirectories(localFolder).Where(d => !filters.ignores(Path.GetFileName(d), true)))
+                {
+                    DriveFile remoteFolder = remote.FirstOrDefault(r => r.Title.Equals(Path.GetFileName(folder)) && r.MimeType.Equals(googleFolderMIMEType))
+                                             ?? createRemoteFolder(service, remoteId, Path.GetFileName(folder));
+                    syncFolder(service, folder, remoteFolder.Id, true, mirror, filters, history);
+                }
+                if (mirror)
+                {
+                    foreach (DriveFile item in remote)
+                    {
+                        bool isFolder = item.MimeType.Equals(googleFolderMIMEType);
+                        string local = Path.Combine(localFolder, item.Title);
+                        if (!filters.ignores(item.Title, isFolder) && !(isFolder ? Directory.Exists(local) : File.Exists(local)))
+                        {
+                            deleteRemote(service, item, local, history);
+                        }
+                    }
+                }
+            }
+            else
+            {
+                Directory.CreateDirectory(localFolder);
+                foreach (DriveFile item in remote.Where(r => !filters.ignores(r.Title, r.MimeType.Equals(googleFolderMIMEType))))
+                {
+                    string local = Path.Combine(localFolder, item.Title);
+                    if (item.MimeType.Equals(googleFolderMIMEType))
+                        syncFolder(service, local, item.Id, false, mirror, filters, history);
+                    else
+                        downloadFile(service, item, local, history);
+                }
+                if (mirror)
+                {
+                    foreach (string file in Directory.GetFiles(localFolder).Where(f => !filters.ignores(Path.GetFileName(f), false)
+                             && !remote.Any(r => r.Title.Equals(Path.GetFileName(f)) && !r.MimeType.Equals(googleFolderMIMEType))))
+                    {
+                        File.Delete(file);
+                        appendHistory(history, "Delete", file);
+                    }
+                    foreach (string folder in Directory.GetDirectories(localFolder).Where(d => !filters.ignores(Path.GetFileName(d), true)
+                             && !remote.Any(r => r.Title.Equals(Path.GetFileName(d)) && r.MimeType.Equals(googleFolderMIMEType))))
+                    {
+                        Directory.Delete(folder, true);
+                        appendHistory(history, "Delete", folder);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The Drive id of a local folder: the folder's Dir (the Drive root when none is chosen)
+        /// walked by title along the path below Ldir. Missing folders are created when create is
+        /// true, else null is returned.
+        /// </summary>
+        private string remoteFolderId(DriveService service, g2sConfig config, string localFolder, bool create)
+        {
+            string id = config.Dir.Equals("") || config.Dir.Equals("/") ? "root" : config.Dir;
+            string relative = localFolder.Substring(Math.Min(config.Ldir.Length, localFolder.Length));
+            foreach (string title in relative.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                DriveFile folder = remoteItems(service, id).FirstOrDefault(f => f.Title.Equals(title) && f.MimeType.Equals(googleFolderMIMEType));
+                if (folder == null && !create)
+                {
+                    return null;
+                }
+                id = (folder ?? createRemoteFolder(service, id, title)).Id;
+            }
+            return id;
+        }
+
+        /// <summary>
+        /// The items in a Drive folder, leaving out Google's own documents, which have no file to
+        /// transfer.
+        /// </summary>
+        private static List<DriveFile> remoteItems(DriveService service, string folderId)
+        {
+            FilesResource.ListRequest request = service.Files.List();
+            request.Q = "'" + folderId + "' in parents and trashed = false";
+            return request.Execute().Items
+                .Where(f => f.MimeType.Equals(googleFolderMIMEType) || !f.MimeType.StartsWith("application/vnd.google-apps."))
+                .ToList();
+        }
+
+        private static DriveFile createRemoteFolder(DriveService service, string parentId, string title)
+        {
+            DriveFile folder = new DriveFile();
+            folder.Title = title;
+            folder.MimeType = googleFolderMIMEType;
+            folder.Parents = new List<ParentReference>() { new ParentReference() { Id = parentId } };
+            return service.Files.Insert(folder).Execute();
+        }
+
+        /// <summary>
+        /// Inserts the file when Drive has no item of its title, updates it when the local copy
+        /// was written after the Drive one.
+        /// </summary>
+        private static void uploadFile(DriveService service, string file, string parentId, DriveFile remote, string history)
+        {
+            if (remote != null && remote.ModifiedDate.HasValue && File.GetLastWriteTime(file) <= remote.ModifiedDate.Value)
+            {
+                return;
+            }
+
+            DriveFile body = new DriveFile();
+            body.Title = Path.GetFileName(file);
+            using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read))
+            {
+                IUploadProgress progress;
+                if (remote == null)
+                {
+                    body.Parents = new List<ParentReference>() { new ParentReference() { Id = parentId } };
+                    progress = service.Files.Insert(body, stream, "application/octet-stream").Upload();
+                }
+                else
+                {
+                    progress = service.Files.Update(body, remote.Id, stream, "application/octet-stream").Upload();
+                }
+                if (progress.Exception != null)
+                {
+                    throw progress.Exception;
+                }
+            }
+            appendHistory(history, "Upload", file);
+        }
+
+        /// <summary>
+        /// Writes the Drive file when there is no local copy or the Drive one is newer, and gives
+        /// the local copy the Drive one's time.
+        /// </summary>
+        private static void downloadFile(DriveService service, DriveFile remote, string file, string history)
+        {
+            if (File.Exists(file) && remote.ModifiedDate.HasValue && remote.ModifiedDate.Value <= File.GetLastWriteTime(file))
+            {
+                return;
+            }
+
+            using (FileStream stream = new FileStream(file, FileMode.Create, FileAccess.Write))
+            {
+                service.Files.Get(remote.Id).Download(stream);
+            }
+            if (remote.ModifiedDate.HasValue)
+            {
+                File.SetLastWriteTime(file, remote.ModifiedDate.Value);
+            }
+            appendHistory(history, "Download", file);
+        }
+
+        private static void deleteRemote(DriveService service, DriveFile remote, string localPath, string history)
+        {
+            if (remote != null)
+            {
+                service.Files.Delete(remote.Id).Execute();
+                appendHistory(history, "Delete", localPath);
+            }
+        }
+
+        /// <summary>
+        /// One history line: seconds since 1970 (UTC), the event and the local path.
+        /// </summary>
+        private static void appendHistory(string history, string eventName, string localPath)
+        {
+            long seconds = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            File.AppendAllText(history, seconds + "|" + eventName + "|" + localPath + Environment.NewLine, Encoding.Default);
         }
 
         #endregion

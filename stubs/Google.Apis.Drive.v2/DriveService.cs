@@ -157,9 +157,12 @@ namespace Google.Apis.Drive.v2
             private readonly V3.FilesResource.GetRequest request;
             internal GetRequest(V3.FilesResource.GetRequest request) { this.request = request; }
 
+            /// <summary>Throws when the download fails, as the v3 request only reports it.</summary>
             public void Download(Stream stream)
             {
-                request.Download(stream);
+                var progress = request.DownloadWithStatus(stream);
+                if (progress.Exception != null)
+                    throw progress.Exception;
             }
         }
 
