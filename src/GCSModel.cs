@@ -151,6 +151,24 @@ namespace g2sSysTrayApp
 
         }
 
+        /// <summary>
+        /// Asks the master broker: call with its name/value pairs, values URL-escaped. The plain
+        /// text answer, trimmed; "" when the broker cannot be reached.
+        /// </summary>
+        public string brokerRequest(string call, params string[] nameValues)
+        {
+            if (!Utility.isAlive(g2sGlobals.gMasterBrokerIP))
+            {
+                return "";
+            }
+            string query = "";
+            for (int i = 0; i + 1 < nameValues.Length; i += 2)
+            {
+                query += (i == 0 ? "?" : "&") + nameValues[i] + "=" + Uri.EscapeDataString(nameValues[i + 1] ?? "");
+            }
+            return Utility.connectUri(MasterBrokerProtocol + "://" + MasterBrokerIPAddress + ":" + MasterBrokerPort + "/g2sbroker/" + call + query).Trim();
+        }
+
         private void populateMasterBrokerProperties()
         {
             try

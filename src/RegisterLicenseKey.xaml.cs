@@ -1,3 +1,5 @@
+using System.Windows.Input;
+
 namespace g2sSysTrayApp
 {
     /// <summary>
@@ -12,6 +14,22 @@ namespace g2sSysTrayApp
             InitializeComponent();
             this.g2sLKVM = g2sLKVM;
             DataContext = g2sLKVM;
+
+            CommandBindings.Add(new CommandBinding(g2sCommands.RegisterLicenseKeyInstance, RegisterLicenseKeyInstance));
+            CommandBindings.Add(new CommandBinding(g2sCommands.ExitRegisterLicenseKey, ExitRegisterLicenseKey));
+        }
+
+        private void RegisterLicenseKeyInstance(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (g2sLKVM.register(AdminPassword.Password))
+            {
+                Close();
+            }
+        }
+
+        private void ExitRegisterLicenseKey(object sender, ExecutedRoutedEventArgs e)
+        {
+            Close();
         }
     }
 }

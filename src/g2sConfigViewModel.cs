@@ -85,6 +85,8 @@ namespace g2sSysTrayApp
             isConfigUpdated = new List<int>();
             FileFilters = new ObservableCollection<string>();
             FolderFilters = new ObservableCollection<string>();
+            GCSUsers = new ObservableCollection<string>();
+            GCSCandidates = new ObservableCollection<string>();
 
             // The created-file list is written at every sync, so its write time is the last sync.
             nonSynchedCNWFolder = string.Join(Environment.NewLine, g2sConfigData
@@ -922,69 +924,257 @@ namespace g2sSysTrayApp
 
         #region Cloud storage instances, users and LDAP
 
+        private bool _IsGCSUserPopupOpen;
+        private bool _IsGCSInstancePopupOpen;
+        private bool _IsChLDAPPwdPopupOpen;
+        private ObservableCollection<string> _GCSUsers;
+        private ObservableCollection<string> _GCSCandidates;
+
+        /// <summary>
+        /// The instance's users as the broker listed them at sign-in; null until then.
+        /// </summary>
+        private List<string> loadedGCSUsers;
+
+        public bool IsGCSUserPopupOpen
+        {
+            get { return _IsGCSUserPopupOpen; }
+            set { _IsGCSUserPopupOpen = value; OnPropertyChanged("IsGCSUserPopupOpen"); }
+        }
+
+        public bool IsGCSInstancePopupOpen
+        {
+            get { return _IsGCSInstancePopupOpen; }
+            set { _IsGCSInstancePopupOpen = value; OnPropertyChanged("IsGCSInstancePopupOpen"); }
+        }
+
+        public bool IsChLDAPPwdPopupOpen
+        {
+            get { return _IsChLDAPPwdPopupOpen; }
+            set { _IsChLDAPPwdPopupOpen = value; OnPropertyChanged("IsChLDAPPwdPopupOpen"); }
+        }
+
+        /// <summary>
+        /// The instance's users, with the changes not yet sent.
+        /// </summary>
+        public ObservableCollection<string> GCSUsers
+        {
+            get { return _GCSUsers; }
+            set { _GCSUsers = value; OnPropertyChanged("GCSUsers"); }
+        }
+
+        /// <summary>
+        /// Names that may be moved to the users.
+        /// </summary>
+        public ObservableCollection<string> GCSCandidates
+        {
+            get { return _GCSCandidates; }
+            set { _GCSCandidates = value; OnPropertyChanged("GCSCandidates"); }
+        }
+
+        /// <summary>
+        /// The registered instances: those of the key file.
+        /// </summary>
+        public List<string> InstanceList
+        {
+            get { return gcsM.keyFileData.Keys.ToList(); }
+        }
+
+        /// <summary>
+        /// The instance's IP address from the broker, or a text containing ErrorMsg.
+        /// </summary>
         public string getNewIP(string instanceName)
         {
-            throw new NotImplementedException();
+            string answer = gcsM.brokerRequest("ip", "instance", instanceName);
+            System.Net.IPAddress ip;
+            if (System.Net.IPAddress.TryParse(answer, out ip))
+            {
+                return answer;
+            }
+            return Resources.ErrorMsg + " " + answer;
+        }
+
+        /// <summary>
+        /// The registered instance named by InstanceName whose administrator password is the one
+        /// given; null, with a balloon, otherwise.
+        /// </summary>
+        private GCS authenticatedInstance(string password)
+        {
+            if (InstanceName == null || !gcsM.keyFileData.ContainsKey(InstanceName))
+            {
+                MainWindow.main.createCustomBalloon(Resources.RegisterProductMsg, Resources.InfoMsg);
+                return null;
+            }
+            GCS gcs = gcsM.keyFileData[InstanceName];
+            if (!password.Equals(gcs.Password))
+            {
+                MainWindow.main.createCustomBalloon(Resources.InvalidRequestMsg, InstanceName);
+                return null;
+            }
+            return gcs;
         }
 
         public void OpenGCSAddRemoveUserPopup(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            if (InstanceName == null || !gcsM.keyFileData.ContainsKey(InstanceName))
+            {
+                MainWindow.main.createCustomBalloon(Resources.RegisterProductMsg, Resources.InfoMsg);
+                return;
+            }
+            IsGCSUserPopupOpen = true;
         }
 
         public void AuthenticateGCSUserPopup(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            GCS gcs = authenticatedInstance(MainWindow.main.GCSUserPopupPassword.Password);
+            if (gcs == null)
+            {
+                return;
+            }
+            string answer = gcsM.brokerRequest("users", "instance", InstanceName, "key", gcs.Key);
+            loadedGCSUsers = answer.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            GCSUsers = new ObservableCollection<string>(loadedGCSUsers);
         }
 
         public void CloseGCSUserPopup(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            IsGCSUserPopupOpen = false;
+            MainWindow.main.GCSUserPopupPassword.Clear();
+            loadedGCSUsers = null;
+            GCSUsers.Clear();
         }
 
         public void GCSUserToLeft(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            string user = e.Parameter as string;
+            if (GCSUsers.Remove(user))
+            {
+                GCSCandidates.Add(user);
+            }
         }
 
         public void GCSUserToRight(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            string user = e.Parameter as string;
+            if (GCSCandidates.Remove(user))
+            {
+                GCSUsers.Add(user);
+            }
         }
 
         public void AddRemoveGCSCandidates(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            string candidate = e.Parameter as string;
+            if (string.IsNullOrEmpty(candidate))
+            {
+                MessageBox.Show(Resources.EmptyValueMsg, Resources.InfoMsg);
+            }
+            else if (!GCSCandidates.Remove(candidate))
+            {
+                GCSCandidates.Add(candidate);
+            }
         }
 
+        /// <summary>
+        /// Sends the users added and removed since sign-in.
+        /// </summary>
         public void GCSUserAddUserToDb(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            if (loadedGCSUsers == null)
+            {
+                MainWindow.main.createCustomBalloon(Resources.InvalidRequestMsg, InstanceName ?? "");
+                return;
+            }
+            string answer = gcsM.brokerRequest("users", "instance", InstanceName, "key", gcsM.keyFileData[InstanceName].Key,
+                "add", string.Join(",", GCSUsers.Except(loadedGCSUsers)),
+                "remove", string.Join(",", loadedGCSUsers.Except(GCSUsers)));
+            if (answer.Equals("OK"))
+            {
+                loadedGCSUsers = GCSUsers.ToList();
+                MainWindow.main.createCustomBalloon(InstanceName, Resources.CompletedMsg);
+            }
+            else
+            {
+                MainWindow.main.createCustomBalloon(Resources.InvalidRequestMsg, InstanceName);
+            }
         }
 
         public void OpenGCSInstancePopup(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            OnPropertyChanged("InstanceList");
+            IsGCSInstancePopupOpen = true;
         }
 
         public void CloseGCSInstancePopup(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            IsGCSInstancePopupOpen = false;
+            MainWindow.main.GCSInstancePopupPassword.Clear();
         }
 
+        /// <summary>
+        /// Starts the instance, then keeps its new IP address in the selected folder's settings.
+        /// </summary>
         public void GCSSInstance(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            GCS gcs = authenticatedInstance(MainWindow.main.GCSInstancePopupPassword.Password);
+            if (gcs == null)
+            {
+                return;
+            }
+            if (!gcsM.brokerRequest("start", "instance", InstanceName, "key", gcs.Key).Equals("OK"))
+            {
+                MainWindow.main.createCustomBalloon(Resources.InvalidRequestMsg, InstanceName);
+                return;
+            }
+            MainWindow.main.createCustomBalloon(Resources.CreatingInstanceMsg, InstanceName);
+            CloseGCSInstancePopup(sender, e);
+
+            string instance = InstanceName;
+            int index = CurrentCNWFolder;
+            new Thread(() =>
+            {
+                string newIP = getNewIP(instance);
+                if (!newIP.Contains(Resources.ErrorMsg) && !newIP.Equals(g2sConfigData[index].Ip))
+                {
+                    g2sConfigData[index].Ip = newIP;
+                    if (CurrentCNWFolder == index)
+                    {
+                        IPAddress = newIP;
+                    }
+                    g2sCM.CreateConfig(index);
+                }
+            }).Start();
         }
 
         public void ShowChLDAPPwdPopup(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            IsChLDAPPwdPopupOpen = true;
         }
 
+        /// <summary>
+        /// Changes the user's LDAP password on the instance.
+        /// </summary>
         public void ChangeLDAPPwd(object sender, ExecutedRoutedEventArgs e)
         {
-            throw new NotImplementedException();
+            string newPassword = MainWindow.main.newLDAPPwd.Password;
+            if (newPassword.Equals(""))
+            {
+                MessageBox.Show(Resources.EmptyValueMsg, Resources.InfoMsg);
+                return;
+            }
+            if (!newPassword.Equals(MainWindow.main.confirmLDAPPwd.Password))
+            {
+                MessageBox.Show(Resources.InvalidRequestMsg, Resources.InfoMsg);
+                return;
+            }
+
+            string answer = gcsM.brokerRequest("ldappwd", "instance", InstanceName, "user", UserName,
+                "old", MainWindow.main.oldLDAPPwd.Password, "new", newPassword);
+            MessageBox.Show(answer.Equals("OK") ? Resources.CompletedMsg : Resources.ErrorMsg, Resources.InfoMsg);
+
+            MainWindow.main.oldLDAPPwd.Clear();
+            MainWindow.main.newLDAPPwd.Clear();
+            MainWindow.main.confirmLDAPPwd.Clear();
+            IsChLDAPPwdPopupOpen = false;
         }
 
         #endregion

@@ -1,5 +1,8 @@
 using System;
 using System.ComponentModel;
+using System.IO;
+using System.Text;
+using g2sSysTrayApp.Properties;
 
 namespace g2sSysTrayApp
 {
@@ -39,11 +42,23 @@ namespace g2sSysTrayApp
         }
 
         /// <summary>
-        /// Sends the registration to the broker; true when it accepted the key.
+        /// Sends the registration to the broker. A licence type in its answer is kept in the key
+        /// file with the administrator password; true then.
         /// </summary>
-        public bool RegisterLicenseKey(string password)
+        public bool register(string password)
         {
-            throw new NotImplementedException();
+            string type = gcsM.brokerRequest("register", "email", Email, "key", LicenseKey, "instance", InstanceName);
+            if (!type.Equals(Resources.Professional) && !type.Equals(Resources.StandardLbl))
+            {
+                MainWindow.main.createCustomBalloon(Resources.UnsuccessfulRegistrationMsg, Resources.ErrorMsg);
+                return false;
+            }
+
+            File.AppendAllText(Environment.GetEnvironmentVariable("APPDATA") + "\\zentabex\\gabatto\\.key",
+                Email + "|" + LicenseKey + "|" + type + "|" + InstanceName + "|" + new MyBase64str("UTF-8").Encode(password) + Environment.NewLine, Encoding.Default);
+            gcsM.populateKeyFileData();
+            MainWindow.main.createCustomBalloon(InstanceName, Resources.CompletedMsg);
+            return true;
         }
 
         protected void OnPropertyChanged(string name)
