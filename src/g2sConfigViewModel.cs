@@ -130,6 +130,8 @@ namespace g2sSysTrayApp
         {
             loading = true;
             CNWFolder = config.Ldir;
+            // The storage choice decides the protocols offered, so it is set before the protocol.
+            CmbStorage = config.Storage;
             CmbProtocol = g2sCM.ProtocolStringValue.FirstOrDefault(p => p.Value.Equals(config.Protocol)).Key;
             IPAddress = config.Ip;
             Port = config.Port;
@@ -141,7 +143,6 @@ namespace g2sSysTrayApp
             showPasswords(google ? "" : config.Password, config.Proxypwd);
             RemotePath = config.Dir;
             RemoteFolderId = config.Dir;
-            CmbStorage = config.Storage;
             InstanceName = config.Instancename;
             FileFilters = new ObservableCollection<string>((config.Ignore ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
             FolderFilters = new ObservableCollection<string>((config.Ignore_dir ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
