@@ -51,19 +51,19 @@ namespace Google.Apis.Drive.v2
             return new InsertRequest(request);
         }
 
-        public InsertMediaUpload Insert(File body, Stream stream, string contentType)
+        public MediaUpload Insert(File body, Stream stream, string contentType)
         {
             var upload = service.Files.Create(Convert.ToV3(body, true), stream, contentType);
             upload.Fields = DriveService.FileFields;
-            return new InsertMediaUpload(upload);
+            return new MediaUpload(upload);
         }
 
         /// <summary>Parents are not moved by an update, as v3 takes them only through its own parameters.</summary>
-        public UpdateMediaUpload Update(File body, string fileId, Stream stream, string contentType)
+        public MediaUpload Update(File body, string fileId, Stream stream, string contentType)
         {
             var upload = service.Files.Update(Convert.ToV3(body, false), fileId, stream, contentType);
             upload.Fields = DriveService.FileFields;
-            return new UpdateMediaUpload(upload);
+            return new MediaUpload(upload);
         }
 
         public ListRequest List()
@@ -92,26 +92,11 @@ namespace Google.Apis.Drive.v2
             }
         }
 
-        public class InsertMediaUpload
+        /// <summary>An insert or update with content: both are a v3 resumable upload.</summary>
+        public class MediaUpload
         {
-            private readonly V3.FilesResource.CreateMediaUpload upload;
-            internal InsertMediaUpload(V3.FilesResource.CreateMediaUpload upload) { this.upload = upload; }
-
-            public IUploadProgress Upload()
-            {
-                return upload.Upload();
-            }
-
-            public File ResponseBody
-            {
-                get { return Convert.FromV3(upload.ResponseBody); }
-            }
-        }
-
-        public class UpdateMediaUpload
-        {
-            private readonly V3.FilesResource.UpdateMediaUpload upload;
-            internal UpdateMediaUpload(V3.FilesResource.UpdateMediaUpload upload) { this.upload = upload; }
+            private readonly ResumableUpload<V3.Data.File, V3.Data.File> upload;
+            internal MediaUpload(ResumableUpload<V3.Data.File, V3.Data.File> upload) { this.upload = upload; }
 
             public IUploadProgress Upload()
             {
