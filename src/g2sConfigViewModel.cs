@@ -995,14 +995,26 @@ namespace g2sSysTrayApp
         }
 
         /// <summary>
+        /// Whether InstanceName is in the key file; a balloon asks to register it when not.
+        /// </summary>
+        private bool isRegisteredInstance()
+        {
+            if (InstanceName == null || !gcsM.keyFileData.ContainsKey(InstanceName))
+            {
+                MainWindow.main.createCustomBalloon(Resources.RegisterProductMsg, Resources.InfoMsg);
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
         /// The registered instance named by InstanceName whose administrator password is the one
         /// given; null, with a balloon, otherwise.
         /// </summary>
         private GCS authenticatedInstance(string password)
         {
-            if (InstanceName == null || !gcsM.keyFileData.ContainsKey(InstanceName))
+            if (!isRegisteredInstance())
             {
-                MainWindow.main.createCustomBalloon(Resources.RegisterProductMsg, Resources.InfoMsg);
                 return null;
             }
             GCS gcs = gcsM.keyFileData[InstanceName];
@@ -1016,12 +1028,10 @@ namespace g2sSysTrayApp
 
         public void OpenGCSAddRemoveUserPopup(object sender, ExecutedRoutedEventArgs e)
         {
-            if (InstanceName == null || !gcsM.keyFileData.ContainsKey(InstanceName))
+            if (isRegisteredInstance())
             {
-                MainWindow.main.createCustomBalloon(Resources.RegisterProductMsg, Resources.InfoMsg);
-                return;
+                IsGCSUserPopupOpen = true;
             }
-            IsGCSUserPopupOpen = true;
         }
 
         public void AuthenticateGCSUserPopup(object sender, ExecutedRoutedEventArgs e)
