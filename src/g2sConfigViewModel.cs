@@ -244,7 +244,13 @@ namespace g2sSysTrayApp
         public string CmbStorage
         {
             get { return _CmbStorage; }
-            set { _CmbStorage = value; OnPropertyChanged("CmbStorage"); }
+            set
+            {
+                _CmbStorage = value;
+                OnPropertyChanged("CmbStorage");
+                if (!loading)
+                    CmbProtocol = 0;
+            }
         }
 
         public string InstanceName
