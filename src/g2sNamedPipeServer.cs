@@ -135,6 +135,14 @@ namespace g2sSysTrayApp
 
                             MainWindow.main.createCustomBalloon(reqStr[0], Properties.Resources.CompletedMsg);
                         }
+                        else if (reqStr[1].Equals("StopCNW"))
+                        {
+                            response = reqStr[0] + "|" + processStopCNW(gindex);
+                        }
+                        else if (reqStr[1].Equals("CNWStartup"))
+                        {
+                            response = reqStr[0] + "|" + processCNWStartup(gindex);
+                        }
                         else
                         {
                             response = reqStr[2] + "|" + processRegistration(reqStr, gindex);
