@@ -102,11 +102,6 @@ namespace Google.Apis.Drive.v2
             {
                 return upload.Upload();
             }
-
-            public File ResponseBody
-            {
-                get { return Convert.FromV3(upload.ResponseBody); }
-            }
         }
 
         public class ListRequest
@@ -202,8 +197,6 @@ namespace Google.Apis.Drive.v2
 
         internal static File FromV3(V3.Data.File v3)
         {
-            if (v3 == null)
-                return null;
             return new File
             {
                 Id = v3.Id,
