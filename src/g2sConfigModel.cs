@@ -464,7 +464,7 @@ namespace g2sSysTrayApp
                     string[] subvalues = eachdata.Split('?');
 
                     //check whether it contains the cnw path 
-                    if (subvalues[0].StartsWith(CNWPath))
+                    if (subvalues[0].StartsWith(CNWPath.TrimEnd('\\') + "\\"))
                     {
                         {
                             g2sLockedFile subvalues1 = new g2sLockedFile();
@@ -803,7 +803,7 @@ namespace g2sSysTrayApp
         private bool validateConfigFile(string[] data, string CNWPath)
         {
             //if the parameter readOnlySharedDir does not exist add it
-            if (data.Length == 0 || !data.Contains("readOnlySharedDir="))
+            if (data.Length == 0 || !data.Any(line => line.StartsWith("readOnlySharedDir=")))
             {
                 // Appended to both get and put so the two files keep the same keys.
                 System.IO.File.AppendAllText(Utility.getFilePath(CNWPath, "get"), Environment.NewLine + "readOnlySharedDir=", Encoding.Default);

@@ -13,12 +13,18 @@ namespace g2sSysTrayApp.Tests
             string folder = TestEnvironment.NewWorkFolder();
             File.WriteAllLines(Utility.getFilePath(folder, "get"), new[] { "cmd=get", "protocol=ftps", "ip=127.0.0.1", "port=990", "dir=/remote", "ldir=" + folder, "username=alice" });
             File.WriteAllLines(Utility.getFilePath(folder, "put"), new[] { "cmd=put", "protocol=ftps" });
+            string shared = TestEnvironment.NewWorkFolder();
+            File.WriteAllLines(Utility.getFilePath(shared, "get"), new[] { "cmd=get", "ldir=" + shared, @"readOnlySharedDir=C:\ro" });
+            File.WriteAllLines(Utility.getFilePath(shared, "put"), new[] { "cmd=put", @"readOnlySharedDir=C:\ro" });
             string folderFile = Path.Combine(TestEnvironment.Root, "startup-cnwfolder.txt");
-            File.WriteAllLines(folderFile, new[] { folder + "=1234", "" });
+            File.WriteAllLines(folderFile, new[] { folder + "=1234", shared + "=0", "" });
 
             g2sConfigModel model = new g2sConfigModel(folderFile);
 
-            g2sConfig config = Assert.Single(model.configData);
+            Assert.Equal(2, model.configData.Count);
+            Assert.Equal(@"C:\ro", model.configData[1].ReadOnlySharedDir);
+            Assert.DoesNotContain("readOnlySharedDir=", File.ReadAllLines(Utility.getFilePath(shared, "get")));
+            g2sConfig config = model.configData[0];
             Assert.Equal("ftps", config.Protocol);
             Assert.Equal("127.0.0.1", config.Ip);
             Assert.Equal("990", config.Port);
