@@ -472,7 +472,7 @@ namespace g2sSysTrayApp
             else
             {
                 Utility.kickProcess(g2sGlobals.executablePath + "gbftp.exe",
-                    " -f \"" + Utility.getFilePath(config.Ldir, upload ? "put" : "get") + "\"" + (mirror ? " -mir" : "") + " -path \"" + config.Ldir + "\"");
+                    " -f \"" + Utility.getFilePath(config.Ldir, upload ? "put" : "get") + "\"" + (mirror ? " -mir" : "") + " -path \"" + g2sScheduleViewModel.escapeArgument(config.Ldir) + "\"");
             }
         }
 
@@ -492,7 +492,7 @@ namespace g2sSysTrayApp
                 Utility.kickProcess("TASKKILL.EXE", "/F /PID " + config.Watcherpid + " /T");
             }
 
-            int pid = Utility.kickProcess(g2sGlobals.executablePath + "LanremexCNW.exe", "\"" + config.Ldir + "\"");
+            int pid = Utility.kickProcess(g2sGlobals.executablePath + "LanremexCNW.exe", "\"" + g2sScheduleViewModel.escapeArgument(config.Ldir) + "\"");
             config.Watcherpid = pid.ToString();
             if (CurrentCNWFolder == cnwIndex)
             {

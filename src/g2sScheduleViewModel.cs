@@ -76,7 +76,7 @@ namespace g2sSysTrayApp
             WatcherFolder = "";
             Action = "";
             RecurDays = "";
-            ScheduleName = "'";
+            ScheduleName = "";
             RepeatTime = "";
             RepeatDuration = "";
             UserName = "";
@@ -492,7 +492,7 @@ namespace g2sSysTrayApp
                         if (!InvalidField.Contains(45))
                             InvalidField.Add(45);
                     }
-                    else InvalidField.Clear();
+                    else InvalidField.RemoveAll(code => code == 42 || code == 43 || code == 45);
                 }
 
                 if (InvalidField.Count == 0)
@@ -547,9 +547,9 @@ namespace g2sSysTrayApp
             else if (Action.Equals(g2sSysTrayApp.Properties.Resources.RemoteLocalMirror))
                 gbftpArgs += "_get.config\\\" -mir";
 
-            // The folder path is placed unchanged inside \" quotes, the same way as the executable
-            // path.
-            gbftpArgs += " -bg -path \\\"" + WatcherFolder + "\\\"";
+            // The folder path is escaped twice, for gbftp's own command line and then for the /tr
+            // argument around it, so a trailing backslash such as C:\ cannot escape either quote.
+            gbftpArgs += " -bg -path \\\"" + escapeArgument(escapeArgument(WatcherFolder)) + "\\\"";
 
             return gbftpArgs;
         }
@@ -559,7 +559,7 @@ namespace g2sSysTrayApp
         /// </summary>
         /// <param name="value">The value to escape</param>
         /// <returns>The escaped value</returns>
-        private static string escapeArgument(string value)
+        internal static string escapeArgument(string value)
         {
             if (string.IsNullOrEmpty(value))
                 return value;
@@ -782,8 +782,10 @@ namespace g2sSysTrayApp
             // success.
             schtask.StandardError.ReadToEnd();
             schtask.WaitForExit();
+            int exitCode = schtask.ExitCode;
+            schtask.Dispose();
 
-            if (schtask.ExitCode == 0)
+            if (exitCode == 0)
                 return true;
             else
                 return false;
@@ -945,6 +947,11 @@ namespace g2sSysTrayApp
                             if (InvalidField.Contains(47))
                                 InvalidField.Remove(47);
                         }
+                    }
+                    else
+                    {
+                        if (InvalidField.Contains(47))
+                            InvalidField.Remove(47);
                     }
                 }
 

@@ -20,9 +20,13 @@ namespace g2sSysTrayApp.Tests
         }
 
         [Fact]
-        public void RefusesAMissingDateTimeOrWeekday()
+        public void RefusesAMissingNameDateTimeOrWeekday()
         {
             string log = Path.Combine(TestEnvironment.Root, "schtasks-refused.log");
+            g2sScheduleViewModel noName = newSchedule(log);
+            noName.ScheduleName = "";
+            noName.Hour = 9;
+            Assert.Equal(Resources.SchedulenameRequiredMsg, noName["ScheduleName"]);
             g2sScheduleViewModel noDate = newSchedule(log);
             noDate.EventDate = "";
             g2sScheduleViewModel noTime = newSchedule(log);
@@ -30,10 +34,12 @@ namespace g2sSysTrayApp.Tests
             noDay.Hour = 9;
             noDay.ScheduleType = Resources.Weekly;
 
+            Assert.False(noName.ScheduleNewEvent(""));
             Assert.False(noDate.ScheduleNewEvent(""));
             Assert.False(noTime.ScheduleNewEvent(""));
             Assert.False(noDay.ScheduleNewEvent(""));
 
+            Assert.Equal(new[] { 39 }, noName.InvalidField);
             Assert.Equal(new[] { 42 }, noDate.InvalidField);
             Assert.Equal(new[] { 43 }, noTime.InvalidField);
             Assert.Equal(new[] { 45 }, noDay.InvalidField);
@@ -63,6 +69,25 @@ namespace g2sSysTrayApp.Tests
                 "/create", "/tn", "Nightly", "/tr",
                 "\"" + gbdir + "bin\\gbftp.exe\" -f \"" + TestEnvironment.Root + "\\zentabex\\gabatto\\C_Work_Dir_proj_put.config\" -mir -bg -path \"C:\\Work Dir\\proj\"",
                 "/sc", "weekly", "/mo", "2", "/d", "Mon,Wed", "/st", "09:05:00", "/sd", "03/07/2024", "/ri", "15", "/du", "01:00",
+            }, File.ReadAllLines(log));
+        }
+
+        [Fact]
+        public void DriveRootStaysInsideItsQuotes()
+        {
+            string log = Path.Combine(TestEnvironment.Root, "schtasks-root.log");
+            g2sScheduleViewModel schedule = newSchedule(log);
+            schedule.WatcherFolder = @"C:\";
+            schedule.Hour = 9;
+
+            Assert.True(schedule.ScheduleNewEvent(""));
+
+            string gbdir = Environment.GetEnvironmentVariable("GBDIR");
+            Assert.Equal(new[]
+            {
+                "/create", "/tn", "Nightly", "/tr",
+                "\"" + gbdir + "bin\\gbftp.exe\" -f \"" + TestEnvironment.Root + "\\zentabex\\gabatto\\C__put.config\" -mir -bg -path \"C:\\\\\"",
+                "/sc", "once", "/st", "09:00:00", "/sd", "03/07/2024",
             }, File.ReadAllLines(log));
         }
     }
