@@ -32,22 +32,25 @@ namespace g2sSysTrayApp
                     while (true)
                     {
                         //wait on the requeast from gabatto2share(service)
-                        NamedPipeServerStream pipeServer = new NamedPipeServerStream("gabatto2sharePipe", PipeDirection.InOut, 20);
-
-                        pipeServer.WaitForConnection();
-
-
-                        //reading the pipe
-                        StreamReader reader = new StreamReader(pipeServer, System.Text.Encoding.Default);
-                        string request = reader.ReadLine();
-
-                        if (request == null || request.Equals(""))
-                            continue;
-
-                        string[] reqStr = request.Split(new Char[] { '|' });
+                        // Disposed after each request, so the instance is freed and the client
+                        // sees the end of the pipe even when no response is written.
+                        using (NamedPipeServerStream pipeServer = new NamedPipeServerStream("gabatto2sharePipe", PipeDirection.InOut, 20))
+                        {
+                            pipeServer.WaitForConnection();
 
 
-                        processRequest(pipeServer, reqStr);
+                            //reading the pipe
+                            StreamReader reader = new StreamReader(pipeServer, System.Text.Encoding.Default);
+                            string request = reader.ReadLine();
+
+                            if (request == null || request.Equals(""))
+                                continue;
+
+                            string[] reqStr = request.Split(new Char[] { '|' });
+
+
+                            processRequest(pipeServer, reqStr);
+                        }
                     }
                 }
                 catch (IOException e)
@@ -56,6 +59,9 @@ namespace g2sSysTrayApp
                 catch (Exception e)
                 {
                 }
+
+                // A pipe that cannot be created or connected is tried again after a pause, not at once.
+                System.Threading.Thread.Sleep(1000);
 
             }
         }
@@ -368,8 +374,9 @@ namespace g2sSysTrayApp
         {
             string query = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", pid);
             using (ManagementObjectSearcher results = new ManagementObjectSearcher("root\\CIMV2", query))
+            using (ManagementObjectCollection collection = results.Get())
+            using (ManagementObjectCollection.ManagementObjectEnumerator moc = collection.GetEnumerator())
             {
-                ManagementObjectCollection.ManagementObjectEnumerator moc = results.Get().GetEnumerator();
                 if (!moc.MoveNext())
                     return -1; //NOT EXIST PROCESS
 
@@ -393,9 +400,9 @@ namespace g2sSysTrayApp
 
                         mmfContent = reader.ReadLine();
 
-                        if (action.Equals("R") && mmfContent.IndexOf(path) != -1)
+                        if (action.Equals("R") && mmfContent.IndexOf(path + "?") != -1)
                         {
-                            string deletePathStr = mmfContent.Substring(mmfContent.IndexOf(path));
+                            string deletePathStr = mmfContent.Substring(mmfContent.IndexOf(path + "?"));
                             deletePathStr = deletePathStr.Substring(0, deletePathStr.IndexOf("|"));
 
                             mmfContent = mmfContent.Replace(deletePathStr + "|", "");
