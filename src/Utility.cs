@@ -48,7 +48,8 @@ namespace g2sSysTrayApp
                     wreq.Proxy.Credentials = CredentialCache.DefaultCredentials;
                 }
 
-                sm = wreq.GetResponse().GetResponseStream();
+                wres = wreq.GetResponse();
+                sm = wres.GetResponseStream();
                 streamReader = new StreamReader( sm );
 
                 while( (line = streamReader.ReadLine()) != null ){
@@ -62,6 +63,12 @@ namespace g2sSysTrayApp
             catch (Exception ex)
             {
                 MainWindow.main.createCustomBalloon(ex.Message, Properties.Resources.ErrorMsg);
+            }
+            finally
+            {
+                // Closing the response also closes its stream and the reader's connection.
+                if (wres != null)
+                    wres.Close();
             }
             return returnStr;
         }
@@ -359,7 +366,7 @@ namespace g2sSysTrayApp
                         {
                             if (isAlive(g2sGlobals.URLof3i))
                             {
-                                Utility.DloadFile(uri, localFile);
+                                bret = Utility.DloadFile(uri, localFile);
                             }
                         }
                     }
@@ -372,7 +379,7 @@ namespace g2sSysTrayApp
                         }
                     }
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { bret = false; }
                 finally
                 {
                     if (wResp != null)
@@ -430,12 +437,14 @@ namespace g2sSysTrayApp
         /// <returns></returns>
         public static bool DloadFile(Uri uri, string localFile)
         {
-            var client = new WebClient();
-            try
+            using (var client = new WebClient())
             {
-                client.DownloadFile(uri, localFile);
+                try
+                {
+                    client.DownloadFile(uri, localFile);
+                }
+                catch (Exception ex) { return false; }
             }
-            catch (Exception ex) { }
 
             return true;
         }
