@@ -269,11 +269,13 @@ namespace g2sSysTrayApp
         }
 
         /// <summary>
-        /// ConvertBack runs for the button that was just checked, so each button writes back its
-        /// own caption.
+        /// ConvertBack runs for the button that was just checked, which writes back its own
+        /// caption, and for the one it unchecks, which leaves the source alone.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
+            if (value.Equals(false))
+                return Binding.DoNothing;
             if (parameter.Equals("http"))
                 return Resources.HttpRadioButtonLbl;
             if (parameter.Equals("socks4"))

@@ -71,7 +71,8 @@ namespace g2sSysTrayApp
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            if (_tv.SelectedItem != null)
+            // A new folder whose name is still being typed has no Drive ID yet and cannot be chosen.
+            if (_tv.SelectedItem != null && ((TreeViewItem)_tv.SelectedItem).Tag != null)
             {
                 exit = true;
                 _g2sCVM.RemotePath = ((TreeViewItem)_tv.SelectedItem).Header.ToString();
@@ -91,7 +92,7 @@ namespace g2sSysTrayApp
 
         private void btnNewFolder_Click(object sender, RoutedEventArgs e)
         {
-            if (_tv.SelectedItem != null)
+            if (_tv.SelectedItem != null && ((TreeViewItem)_tv.SelectedItem).Tag != null)
             {
                 ((TreeViewItem)_tv.SelectedItem).IsExpanded = true;
 

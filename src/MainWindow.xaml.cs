@@ -195,9 +195,10 @@ namespace g2sSysTrayApp
                 CommandBindings.Add(new System.Windows.Input.CommandBinding(g2sCommands.ChangeLDAPPwd,
                     g2sCVM.ChangeLDAPPwd));
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                
+                MessageBox.Show(e.Message, g2sSysTrayApp.Properties.Resources.ErrorMsg);
+                Environment.Exit(0);
             }
         }
         //on click of LEFT MOUSE BUTTON ON SYSTRAY ICON
@@ -464,6 +465,7 @@ namespace g2sSysTrayApp
                         // version 3 value is used as stored.
                         bcomparePath = "\"" + (string)key.GetValue("ExePath") + "\"";
                         procOpenProcess.StartInfo.FileName = bcomparePath;
+                        key.Close();
                     }
                     else if (key == null)
                     {
@@ -472,9 +474,12 @@ namespace g2sSysTrayApp
                         {
                             bcomparePath = (string)key.GetValue("ExePath");
                             procOpenProcess.StartInfo.FileName = bcomparePath;
+                            key.Close();
                         }
                         else
                         {
+                            if (key != null)
+                                key.Close();
                             bcomparePath = Environment.GetEnvironmentVariable("ProgramFiles") + "\\Beyond Compare 3\\";
                             procOpenProcess.StartInfo.FileName = bcomparePath + "BCompare.exe";
 
@@ -706,8 +711,9 @@ namespace g2sSysTrayApp
 
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                MessageBox.Show(ex.Message, g2sSysTrayApp.Properties.Resources.ErrorMsg);
             }
         }
 
