@@ -19,8 +19,6 @@ namespace g2sSysTrayApp
         public String _LastSyncTime, _Watcherpid;
         public Int32 _Operation, _OperationPID;
 
-        private PropertyChangedEventHandler propertyChangedHandler;
-
         //g2S Parameters
         public String Protocol { get; set; }
         /// <summary>
@@ -134,42 +132,13 @@ namespace g2sSysTrayApp
         }
         #region INotifyPropertyChanged Members
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                PropertyChangedEventHandler original;
-                PropertyChangedEventHandler current = propertyChangedHandler;
-                do
-                {
-                    original = current;
-                    PropertyChangedEventHandler combined = (PropertyChangedEventHandler)Delegate.Combine(original, value);
-                    // The combined list is stored only if no other thread replaced the handler
-                    // since it was read. Otherwise the loop retries with the newer list, so
-                    // concurrent subscriptions are not lost.
-                    current = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref propertyChangedHandler, combined, original);
-                } while (current != original);
-            }
-            remove
-            {
-                PropertyChangedEventHandler original;
-                PropertyChangedEventHandler current = propertyChangedHandler;
-                do
-                {
-                    original = current;
-                    PropertyChangedEventHandler reduced = (PropertyChangedEventHandler)Delegate.Remove(original, value);
-                    // Same retry as in add. Removing a handler that was never added leaves the
-                    // list unchanged.
-                    current = System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref propertyChangedHandler, reduced, original);
-                } while (current != original);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged(string name)
         {
             // The local copy keeps an unsubscribe on another thread from leaving a null handler
             // between the check and the call.
-            PropertyChangedEventHandler handler = propertyChangedHandler;
+            PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
                 handler(this, new PropertyChangedEventArgs(name));
