@@ -20,7 +20,7 @@ namespace g2sSysTrayApp
         public static string gabattoPath = Environment.GetEnvironmentVariable("AppData") + "\\zentabex\\gabatto\\";
         public static string CNWFolderFile = Environment.GetEnvironmentVariable("AppData") + "\\zentabex\\gabatto\\cnwfolder.txt";
         public static string executablePath = Environment.GetEnvironmentVariable("GBDIR") + "bin\\";
-        public static bool PPKexist= Directory.GetFiles(Environment.GetEnvironmentVariable("GBDIR") + "bin", "*.ppk", SearchOption.TopDirectoryOnly).Length > 0 ? true : false;
+        public static bool PPKexist= Directory.GetFiles(Environment.GetEnvironmentVariable("GBDIR") + "bin", "*.ppk", SearchOption.TopDirectoryOnly).Length > 0;
 
         public static string runningOSlocale = CultureInfo.CurrentCulture.Name.Equals("ja") || CultureInfo.CurrentCulture.Name.Equals("ja-JP") ? "jpn" : "eng";
 
