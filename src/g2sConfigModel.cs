@@ -394,16 +394,16 @@ namespace g2sSysTrayApp
                         //ADD BEGIN 2019/11/05 Errors when Japanese datetime format is shown
                         try
                         {
-                            g2sHistory values1 = new g2sHistory();
+                            g2sHistory historyItem = new g2sHistory();
                             // Seconds since 1970 in UTC, shown in local time; e.g. 86400 is
                             // 1970-01-02 00:00 UTC. The round trip through ToString and Parse uses
                             // the current culture.
-                            values1.Date = DateTime.Parse(new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(long.Parse(values[0])).ToLocalTime().ToString());
-                            values1.Event = values[1];
-                            values1.Item = values[2];
+                            historyItem.Date = DateTime.Parse(new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(long.Parse(values[0])).ToLocalTime().ToString());
+                            historyItem.Event = values[1];
+                            historyItem.Item = values[2];
                             // Lines whose timestamp cannot be parsed are skipped silently by the
                             // empty catch.
-                            history.Add(values1);
+                            history.Add(historyItem);
                         }
                         catch (Exception)
                         {
@@ -466,14 +466,12 @@ namespace g2sSysTrayApp
                     //check whether it contains the cnw path 
                     if (subvalues[0].StartsWith(CNWPath.TrimEnd('\\') + "\\"))
                     {
-                        {
-                            g2sLockedFile subvalues1 = new g2sLockedFile();
-                            // The date is parsed with the current culture and then converted to
-                            // local time.
-                            subvalues1.Date = DateTime.Parse(subvalues[1].ToString()).ToLocalTime();
-                            subvalues1.Item = subvalues[0];
-                            subdata.Add(subvalues1);
-                        }
+                        g2sLockedFile lockedFile = new g2sLockedFile();
+                        // The date is parsed with the current culture and then converted to
+                        // local time.
+                        lockedFile.Date = DateTime.Parse(subvalues[1]).ToLocalTime();
+                        lockedFile.Item = subvalues[0];
+                        subdata.Add(lockedFile);
                     }
                 }
             }

@@ -684,14 +684,14 @@ namespace g2sSysTrayApp
             String datePattern = Regex.Replace(EventDate, @"[\d]", "").Substring(0, 1);
             string[] dateParts = date.Split(datePattern.ToCharArray());
 
-            string dategetHour = "";
+            string datePart = "";
 
             eventParameters += " /sd \"";
             for (int i = 0; i < dateParts.Length; i++)
             {
-                dategetHour = dateParts[i];
-                dategetHour = dategetHour.PadLeft(2, '0');
-                eventParameters += dategetHour;
+                datePart = dateParts[i];
+                datePart = datePart.PadLeft(2, '0');
+                eventParameters += datePart;
 
                 if (i != dateParts.Length - 1)
                     eventParameters += datePattern;
