@@ -819,7 +819,7 @@ namespace g2sSysTrayApp
         public void createCustomBalloon(String message, String title)
         {
 
-            main.Dispatcher.Invoke((Action)(() =>
+            main.Dispatcher.Invoke(() =>
             {
                 // Licensing, registration and instance messages are always shown, whatever
                 // BalloonVisibility is. Their display times are 5 seconds, 30 seconds and 3
@@ -863,7 +863,7 @@ namespace g2sSysTrayApp
                     System.Windows.Controls.Primitives.PopupAnimation.Fade, 5000); //Popup duration (in Milliseconds)
                 }
 
-            }));
+            });
         }
 
         private void RibbonWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -113,10 +113,10 @@ namespace g2sSysTrayApp
                                 //只读共享目录完全一致，或者存在子目录中时
                                 if ((reqStr[2].Length == dir.Length && dir.Equals(reqStr[2])) || (reqStr[2].Length >= dir.Length && dir.Equals(reqStr[2].Substring(0, dir.Length)) && reqStr[2][dir.Length] == '\\'))
                                 {
-                                    MainWindow.main.Dispatcher.Invoke(new Action(() =>
+                                    MainWindow.main.Dispatcher.Invoke(() =>
                                     {
                                         MessageBox.Show(" <" + reqStr[2] + "> " + Properties.Resources.LockNotPermittedMsg, Properties.Resources.ErrorMsg);
-                                    }));
+                                    });
 
                                     response = reqStr[2] + "|" + false;
 
